@@ -1,0 +1,8 @@
+namespace Cursors
+{
+    internal interface IHandleCursor
+    {
+        int Advance(nint handle);
+        void Reset();
+    }
+}

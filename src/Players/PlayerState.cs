@@ -1,0 +1,72 @@
+namespace Players
+{
+	/// Event published when a player has been removed.
+	[TOn8WIslFtvqRwRPYT.EventName("PlayerRemoved")]
+	internal sealed class PlayerState
+	{
+		private int index;
+
+		private bool isActive;
+
+		public int Index
+		{
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			get
+			{
+				return this.index;
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			set
+			{
+				this.index = value;
+			}
+		}
+
+		public bool IsActive
+		{
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			get
+			{
+				return this.isActive;
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			set
+			{
+				this.isActive = value;
+			}
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public PlayerState()
+		{
+			// -1 marks a state whose index was never read from a message.
+			this.Index = -1;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public PlayerState(System.Collections.Generic.List<byte> c)
+		{
+			this.Index = this.ParseIndex(c);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private int ParseIndex(System.Collections.Generic.List<byte> c)
+		{
+			// Takes the four bytes at offsets 4 to 7. If the list holds fewer than 8 bytes, the
+			// array is shorter than 4 and BitConverter.ToInt32 throws.
+			byte[] e = System.Linq.Enumerable.ToArray<byte>(System.Linq.Enumerable.Take<byte>((System.Collections.Generic.IEnumerable<byte>)System.Linq.Enumerable.ToArray<byte>(System.Linq.Enumerable.Skip<byte>((System.Collections.Generic.IEnumerable<byte>)c, 4)), 4));
+			// The raw value is read in machine byte order and raised by one without an overflow
+			// check. For example, bytes 02 00 00 00 give Index 3.
+			int i = System.BitConverter.ToInt32(e, 0) + 1;
+			return i;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public override string ToString()
+		{
+			return string.Format(Strings.Resources.PepD9sAI71(6498), (object)this.Index, (object)this.IsActive);
+		}
+	}
+}

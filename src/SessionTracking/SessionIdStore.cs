@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Concurrent;
+using Cursors;
+using Diagnostics2;
+using Logging;
+using Strings;
+using Utilities;
+
+namespace SessionTracking
+{
+
+    /// <summary>
+    /// Gives each window handle one session number, which stays the same until Reset.
+    /// </summary>
+    class SessionIdStore : IHandleCursor
+    {
+        private ConcurrentDictionary<IntPtr, int> sessionsByHandle;
+
+        public SessionIdStore() : base()
+        {
+            sessionsByHandle = new ConcurrentDictionary<IntPtr, int>();
+        }
+
+        public int GetSessionId(IntPtr c)
+        {
+            try
+            {
+                int session = 0;
+                if (sessionsByHandle.TryGetValue(c, out session))
+                {
+                    return session;
+                }
+                // A handle of at least 100000 becomes its own session number. Smaller values get a
+                // random number from 1000000 to 9999998, because the upper bound of Next is
+                // exclusive.
+                session = c.ToInt32();
+                if (session < 100000)
+                {
+                    session = RandomSource.Shared().Next(1000000, 9999999);
+                }
+                // If another thread stored a number for this handle in the meantime, this one
+                // overwrites it.
+                sessionsByHandle.AddOrUpdate(c, session, (key, oldValue) => session);
+                return session;
+            }
+            catch (Exception e)
+            {
+                Logger.Error(LogCategories.Default(), this, Resources.GetString(39908), e);
+            }
+
+            // Reached only after an exception has been logged.
+            return c.ToInt32();
+        }
+
+        int IHandleCursor.Advance(IntPtr c)
+        {
+            return GetSessionId(c);
+        }
+
+        public void Reset()
+        {
+            sessionsByHandle.Clear();
+        }
+    }
+}
