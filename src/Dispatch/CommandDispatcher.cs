@@ -1,6 +1,6 @@
 namespace Dispatch
 {
-	using Microsoft.Practices.ServiceLocation;
+	using CommonServiceLocator;
 	using Newtonsoft.Json;
 	using System;
 	using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using log4net;
 using log4net.Core;
 using log4net.Filter;

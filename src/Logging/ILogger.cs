@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using log4net;
 using log4net.Core;
 using log4net.Filter;

@@ -6,10 +6,11 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using BovadaHHGenerator;
-using BovadaHHGenerator.Catcher;
-using BovadaHHGenerator.Helpers;
-using Microsoft.Practices.ServiceLocation;
+using BramebexHHGenerator;
+using BramebexHHGenerator.Catcher;
+using BramebexHHGenerator.Helpers;
+using CommonServiceLocator;
+using Logging;
 using Newtonsoft.Json.Linq;
 
 namespace RendatoCardCatcher.Utils
@@ -17,7 +18,7 @@ namespace RendatoCardCatcher.Utils
     /// <summary>
     /// Contains table running information
     /// </summary>
-    internal class TableRunningInfo : TableInfoBase
+    internal class TableRunningInfo : TableInfoBase, Tables.IWindowInfo
     {
         /// <summary>
         /// Guards tournamentPlayerNames. That table is static, so every table instance in the
@@ -173,6 +174,14 @@ namespace RendatoCardCatcher.Utils
         public DateTime CreatedAt { get; private set; }
 
         public bool IsEmulatedTournament { get; private set; }
+
+        IntPtr Tables.IWindowInfo.mUlFecdZiw() => this.TableWindowHandle;
+
+        uint Tables.IWindowInfo.yrkFmXB5NE() => this.ClientId;
+
+        void Tables.IWindowInfo.FYlFQpwE4L(uint c) => this.ClientId = c;
+
+        void Tables.IWindowInfo.XssFW9eLCk<T>(T c) => this.ProcessData(c);
 
         public virtual void ProcessData<T>(T data)
         {
@@ -498,9 +507,9 @@ namespace RendatoCardCatcher.Utils
                     }
 
                     this.HeroFinished = true;
-                    // For the hero, the place stored by AddPlayerFinished is replaced by place +
-                    // 1. For example, place 2 becomes 3.
-                    this.FinishPlace = c.place + 1;
+                    // The hero's FinishPlace is the place that its TournamentPlayerFinished
+                    // command records.
+                    this.FinishPlace = c.place;
                     break;
                 }
                 case "TOURNEY_PLAYER_FINISHED":
@@ -695,12 +704,12 @@ namespace RendatoCardCatcher.Utils
                         var finalPositionNode = result.Document.SelectSingleNode("HH/finalposition");
                         if (payoutNode != null)
                         {
-                            payoutNode.InnerText = playerFinalPosition.Rank.ToString();
+                            payoutNode.InnerText = string.Format("{0:N2}$", playerFinalPosition.Prize);
                         }
 
                         if (finalPositionNode != null)
                         {
-                            finalPositionNode.InnerText = string.Format("{0:N2}$", playerFinalPosition.Prize);
+                            finalPositionNode.InnerText = playerFinalPosition.Rank.ToString();
                         }
                     }
                     catch (Exception ex)

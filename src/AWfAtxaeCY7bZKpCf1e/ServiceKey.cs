@@ -1,0 +1,10 @@
+namespace AWfAtxaeCY7bZKpCf1e
+{
+    /// <summary>
+    /// The names that services are registered under.
+    /// </summary>
+    internal enum ServiceKey
+    {
+        ForwardedHandReader
+    }
+}

@@ -1,0 +1,10 @@
+namespace BramebexHHGenerator.Catcher
+{
+    /// <summary>
+    /// Sends a built hand on.
+    /// </summary>
+    internal interface IHandSender
+    {
+        void Send(HandResult result);
+    }
+}

@@ -1,0 +1,14 @@
+namespace BramebexHHGenerator.Log
+{
+    /// <summary>
+    /// The kind of a log entry.
+    /// </summary>
+    internal enum LogMessageType
+    {
+        Debug,
+        Info,
+        Warn,
+        Error,
+        Fatal
+    }
+}

@@ -1,0 +1,26 @@
+namespace QuAFNgqPJKNQxNwAokL
+{
+    using System.Globalization;
+
+    /// <summary>
+    /// Parses the ids of forwarded messages.
+    /// </summary>
+    internal static class rRyo66qDKeVQ7LxVGPM
+    {
+        /// <summary>
+        /// Turns the message key into the table id.
+        /// </summary>
+        public static uint lTGlZi42WI(string uid)
+        {
+            return uint.Parse(uid, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Parses a window handle written as hex, such as 0x1A2B.
+        /// </summary>
+        public static int ofmlDPRgBv(string handle)
+        {
+            return BramebexHHGenerator.Catcher.CatcherHelper.ParseHandle(handle);
+        }
+    }
+}

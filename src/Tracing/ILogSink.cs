@@ -1,0 +1,10 @@
+namespace Tracing
+{
+    /// <summary>
+    /// Takes traced messages.
+    /// </summary>
+    internal interface ILogSink
+    {
+        void d74sQvfvTI(string message);
+    }
+}

@@ -1,0 +1,13 @@
+namespace Tracing
+{
+    /// <summary>
+    /// Writes each traced message to the log.
+    /// </summary>
+    internal class LogSink : ILogSink
+    {
+        public void d74sQvfvTI(string message)
+        {
+            Logging.Logger.Debug(typeof(LogSink), this, message);
+        }
+    }
+}
