@@ -1,6 +1,7 @@
 namespace BramebexHHGenerator
 {
     using System;
+    using System.Collections.Specialized;
     using System.Configuration;
     using System.Globalization;
     using System.IO;
@@ -12,6 +13,12 @@ namespace BramebexHHGenerator
     internal static class AppSettings
     {
         /// <summary>
+        /// The settings, copied at first use: under Mono a test host's configuration reads empty
+        /// once System.Web has parsed a query.
+        /// </summary>
+        private static readonly NameValueCollection settings = new NameValueCollection(ConfigurationManager.AppSettings);
+
+        /// <summary>
         /// Whether decoded messages are traced to the log.
         /// </summary>
         public static bool KJircQIhsq()
@@ -21,7 +28,7 @@ namespace BramebexHHGenerator
 
         public static PokerSiteEnum GetPokerSite()
         {
-            return CatcherParser.ParseEnum<PokerSiteEnum>(ConfigurationManager.AppSettings["PokerSite"]);
+            return CatcherParser.ParseEnum<PokerSiteEnum>(AppSettings.settings["PokerSite"]);
         }
 
         public static bool GetAlternateFormat()
@@ -36,7 +43,7 @@ namespace BramebexHHGenerator
 
         public static string GetHeroName()
         {
-            return ConfigurationManager.AppSettings["HeroName"];
+            return AppSettings.settings["HeroName"];
         }
 
         /// <summary>
@@ -44,7 +51,7 @@ namespace BramebexHHGenerator
         /// </summary>
         public static int GetWebClientPort()
         {
-            return int.Parse(ConfigurationManager.AppSettings["WebClientPort"], CultureInfo.InvariantCulture);
+            return int.Parse(AppSettings.settings["WebClientPort"], CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -52,13 +59,13 @@ namespace BramebexHHGenerator
         /// </summary>
         public static string GetHandHistoryFolder()
         {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["HandHistoryFolder"]);
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppSettings.settings["HandHistoryFolder"]);
         }
 
         private static bool GetBool(string key)
         {
             bool value;
-            return bool.TryParse(ConfigurationManager.AppSettings[key], out value) && value;
+            return bool.TryParse(AppSettings.settings[key], out value) && value;
         }
     }
 }

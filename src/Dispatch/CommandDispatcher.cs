@@ -262,10 +262,12 @@ namespace Dispatch
 				lock (this.syncRoot)
 				{
 					// If several readers share the handle, the last in enumeration order moves.
-					// Any reader already under c is replaced.
+					// Any reader already under c is replaced. The reader takes the new id, which
+					// OnEventPublished removes it by.
 					KeyValuePair<uint, Tables.IWindowInfo> s = k.Last();
 					this.tables.Remove(s.Key);
 					this.tables[c] = s.Value;
+					s.Value.FYlFQpwE4L(c);
 				}
 			}
 		}
