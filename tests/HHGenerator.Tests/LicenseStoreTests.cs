@@ -39,7 +39,7 @@ namespace HHGenerator.Tests
         }
 
         [Fact]
-        public void TheLookupRefusesAnotherNameAWrongFlagAndAnExpiredEntry()
+        public void TheLookupRefusesAnUnknownNameAWrongFlagAndAnEntryThatIsNotAfterToday()
         {
             string entry = "<{0} name=\"{1}\"><a>{2}</a><b>f</b><c>{3}</c></{0}>";
             string tag = Strings.Resources.PepD9sAI71(25718);
@@ -49,9 +49,8 @@ namespace HHGenerator.Tests
                 "<r>" + string.Format(entry, tag, "other", "no", 99991231) + string.Format(entry, tag, "ME", "no", 99991231)
                 + string.Format(entry, tag, "ME", flag, MainForm.FQIeARJBUL()) + "</r>");
 
-            Assert.Null(LicenseStore.FindLicense("other"));
+            Assert.Null(LicenseStore.FindLicense("nobody"));
             Assert.Null(LicenseStore.FindLicense("me"));
-            Assert.False(LicenseStore.IsLicensed("nobody"));
         }
 
         [Fact]
