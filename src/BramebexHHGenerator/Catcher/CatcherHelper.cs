@@ -97,15 +97,7 @@ namespace BramebexHHGenerator.Catcher
         /// </summary>
         public static int IndexOf<T>(T[] items, Func<T, bool> predicate)
         {
-            for (int index = 0; index < items.Length; index++)
-            {
-                if (predicate(items[index]))
-                {
-                    return index;
-                }
-            }
-
-            return -1;
+            return Array.FindIndex(items, x => predicate(x));
         }
 
         /// <summary>
