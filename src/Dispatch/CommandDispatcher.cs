@@ -159,9 +159,9 @@ namespace Dispatch
 
 			try
 			{
-				// Accepted forms are key|payload and key|x|payload, where the middle field is
-				// ignored. Any other count of '|', including one inside the payload, drops the
-				// message.
+				// Accepted forms are key|payload and key|x|payload, where the middle field is a
+				// JSON object that names the table's handle and url. Any other count of '|',
+				// including one inside the payload, drops the message.
 				string[] i = e.Split(new char[] { '|' });
 				if (i.Length != 3 && i.Length != 2)
 				{
@@ -208,6 +208,11 @@ namespace Dispatch
 					// uid is the first field. The buffer is already cleared, so a failed
 					// deserialization loses the joined pieces after logging them.
 					BramebexHHGenerator.Catcher.CatcherJsonDataObject t = new BramebexHHGenerator.Catcher.CatcherJsonDataObject { uid = k, cmd = JsonConvert.DeserializeObject<BramebexHHGenerator.Catcher.CommandJsonDataObject>(o) };
+					if (i.Length == 3)
+					{
+						JsonConvert.PopulateObject(i[1], t);
+					}
+
 					return t;
 				}
 				catch (System.Exception x)

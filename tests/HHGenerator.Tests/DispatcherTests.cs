@@ -60,7 +60,7 @@ namespace HHGenerator.Tests
         public void OnlyTheTwoFormsPassAndAFinalPieceNeedsABufferedPieceOrTheStartMarker()
         {
             CommandDispatcher dispatcher = this.container.Resolve<CommandDispatcher>();
-            DispatcherTests.Send(dispatcher, "8|x|{pid:'A'", "8|x|}//" + End);
+            DispatcherTests.Send(dispatcher, "8|{}|{pid:'A'", "8|{}|}//" + End);
             DispatcherTests.Send(dispatcher, "9|x|y|{pid:'B'", "9|}//" + End);
             DispatcherTests.Send(dispatcher, "10|{pid:'C'}//" + End);
 
@@ -68,38 +68,33 @@ namespace HHGenerator.Tests
         }
 
         [Fact]
-        public void TheStartMarkerClearsTheBufferAndAPayloadThatIsNoCommandIsLogged()
+        public void TheStartMarkerClearsTheBufferAndAPayloadOrMiddleFieldThatIsNoJsonIsLogged()
         {
             CommandDispatcher dispatcher = this.container.Resolve<CommandDispatcher>();
             using (LogCapture log = new LogCapture())
             {
                 DispatcherTests.Send(dispatcher, "11|{pid:'LOST'", "11|" + Start + End, "11|}//" + End);
+                DispatcherTests.Send(dispatcher, "12|x|{pid:'NO_TABLE'", "12|x|}//" + End);
 
                 Assert.Empty(RecordingReader.Made);
-                Assert.Contains(log.Messages, x => x.EndsWith(Strings.Resources.PepD9sAI71(29232)));
+                Assert.Equal(2, log.Messages.Count(x => x.EndsWith(Strings.Resources.PepD9sAI71(29232))));
             }
         }
 
         [Fact]
         public void ReadersAreMadeOncePerTableFollowTheirWindowToANewIdAndAreDroppedWithIt()
         {
-            HandleSettingDispatcher windowed = new HandleSettingDispatcher();
-            windowed.Initialize(new Context.InitContext(new Tracing.LogSink()));
-
-            windowed.Handle = "0x10";
-            DispatcherTests.Send(windowed, "7|{pid:'A'", "7|}//" + End, "7|{pid:'B'", "7|}//" + End);
-            DispatcherTests.Send(windowed, "8|{pid:'C'", "8|}//" + End);
-            windowed.Handle = "0x20";
-            DispatcherTests.Send(windowed, "7|{pid:'D'", "7|}//" + End);
+            CommandDispatcher dispatcher = this.container.Resolve<CommandDispatcher>();
+            DispatcherTests.Send(dispatcher, 7, "{handle:'0x10'}", "{pid:'A'}", "{pid:'B'}");
+            DispatcherTests.Send(dispatcher, 8, "{handle:'0x10'}", "{pid:'C'}");
+            DispatcherTests.Send(dispatcher, 7, "{handle:'0x20'}", "{pid:'D'}");
             Assert.Equal(2, RecordingReader.Made.Count);
             Assert.Equal(new[] { "A", "B", "C" }, RecordingReader.Made[0].Received.Select(x => x.cmd.pid));
             Assert.Equal(8u, RecordingReader.Made[0].yrkFmXB5NE());
 
             ServiceLocator.Current.GetInstance<Messaging.EventAggregator>().Publish(new WindowEvents.WindowHandleEvent(new IntPtr(0x10)));
-            windowed.Handle = "0x30";
-            DispatcherTests.Send(windowed, "8|{pid:'E'", "8|}//" + End);
-            windowed.Handle = "0x20";
-            DispatcherTests.Send(windowed, "7|{pid:'F'", "7|}//" + End);
+            DispatcherTests.Send(dispatcher, 8, "{handle:'0x30'}", "{pid:'E'}");
+            DispatcherTests.Send(dispatcher, 7, "{handle:'0x20'}", "{pid:'F'}");
             Assert.Equal(3, RecordingReader.Made.Count);
             Assert.Equal(new[] { "D", "F" }, RecordingReader.Made[1].Received.Select(x => x.cmd.pid));
         }
@@ -123,6 +118,19 @@ namespace HHGenerator.Tests
             foreach (string message in messages)
             {
                 dispatcher.OnDataReceived(Encoding.ASCII.GetBytes(message));
+            }
+        }
+
+        /// <summary>
+        /// Sends each command in the three-field form, whose middle field names the table's window
+        /// and page, as an open piece and a closing one.
+        /// </summary>
+        internal static void Send(CommandDispatcher dispatcher, uint key, string table, params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                string prefix = key + "|" + table + "|";
+                DispatcherTests.Send(dispatcher, prefix + command.Substring(0, command.Length - 1), prefix + "}//" + End);
             }
         }
 
@@ -156,25 +164,6 @@ namespace HHGenerator.Tests
                 CatcherJsonDataObject data = (CatcherJsonDataObject)(object)c;
                 this.handle = data.handle != null ? new IntPtr(CatcherHelper.ParseHandle(data.handle)) : this.handle;
                 this.Received.Add(data);
-            }
-        }
-
-        /// <summary>
-        /// A dispatcher whose messages name a window, as a subclass may have them do.
-        /// </summary>
-        internal class HandleSettingDispatcher : CommandDispatcher
-        {
-            public string Handle;
-
-            protected override CatcherJsonDataObject ParseCommand(byte[] c)
-            {
-                CatcherJsonDataObject data = base.ParseCommand(c);
-                if (data != null)
-                {
-                    data.handle = this.Handle;
-                }
-
-                return data;
             }
         }
     }

@@ -14,7 +14,7 @@ namespace HHGenerator.Tests
     using Xunit;
 
     /// <summary>
-    /// Job 5: a table reader, as the container makes it, writes hand histories.
+    /// Job 5: the dispatcher's table readers write hand histories.
     /// </summary>
     public class HandHistoryTests : IDisposable
     {
@@ -34,7 +34,8 @@ namespace HHGenerator.Tests
         [Fact]
         public void ACashHandIsWrittenWithItsNumberStacksNamesAndActions()
         {
-            HandHistoryTests.Play(HandHistoryTests.NewReader(), HandHistoryTests.Url("cash", 555), HandHistoryTests.CashHand(1001));
+            string table = "{handle:'0x1A',url:'" + HandHistoryTests.Url("cash", 555) + "'}";
+            DispatcherTests.Send(ServiceLocator.Current.GetInstance<Dispatch.CommandDispatcher>(), 21, table, HandHistoryTests.CashHand(1001));
 
             XmlDocument hand = HandHistoryTests.WaitForFile("Cash_555_1001.xml");
             Assert.Equal("1001", hand.SelectSingleNode("HH/handnumber").InnerText);
