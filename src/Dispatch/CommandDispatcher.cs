@@ -99,15 +99,19 @@ namespace Dispatch
 				// Rebinding runs before the lookup so that a new table id on the same window
 				// reuses that window's reader rather than getting a fresh one.
 				this.RebindTable(i, e.handle);
-				// This check is outside the lock; EnsureTable repeats it under the lock.
-				if (!this.tables.ContainsKey(i))
+				// The check and the lookup run under the lock, so no window event removes the entry
+				// in between.
+				Tables.IWindowInfo k;
+				lock (this.syncRoot)
 				{
-					this.EnsureTable(i);
+					if (!this.tables.ContainsKey(i))
+					{
+						this.EnsureTable(i);
+					}
+
+					k = this.tables[i];
 				}
 
-				// If the entry was removed in between, the indexer throws, and the exception is
-				// logged below.
-				Tables.IWindowInfo k = this.tables[i];
 				this.DispatchCommand(k, e);
 			}
 			catch (System.Exception o)
@@ -260,11 +264,11 @@ namespace Dispatch
 			}
 
 			int handle = QuAFNgqPJKNQxNwAokL.rRyo66qDKeVQ7LxVGPM.ofmlDPRgBv(e);
-			// The query is lazy: Any runs it outside the lock and Last runs it again inside.
+			// The query is lazy: Any and Last both run it under the lock.
 			IEnumerable<KeyValuePair<uint, Tables.IWindowInfo>> k = this.tables.Where(x => ((System.IntPtr)x.Value.mUlFecdZiw()).ToInt32() == handle && !(x.Key == c));
-			if (k.Any())
+			lock (this.syncRoot)
 			{
-				lock (this.syncRoot)
+				if (k.Any())
 				{
 					// If several readers share the handle, the last in enumeration order moves.
 					// Any reader already under c is replaced. The reader takes the new id, which

@@ -38,9 +38,9 @@ namespace SessionTracking
                 {
                     session = RandomSource.Shared().Next(1000000, 9999999);
                 }
-                // If another thread stored a number for this handle in the meantime, this one
-                // overwrites it.
-                sessionsByHandle.AddOrUpdate(c, session, (key, oldValue) => session);
+                // If another thread stored a number for this handle in the meantime, that one is
+                // kept and returned.
+                session = sessionsByHandle.GetOrAdd(c, session);
                 return session;
             }
             catch (Exception e)

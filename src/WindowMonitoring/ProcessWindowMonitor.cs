@@ -147,7 +147,11 @@ namespace WindowMonitoring
                         // figure out which process...
                         ClientProcessFinder processFinder = processLocator.Get<ClientProcessFinder>();
                         if (processFinder != null)
+                        {
+                            // The previous process object is released before it is replaced.
+                            currentProcess?.Dispose();
                             currentProcess = processFinder.FindProcess();
+                        }
 
                         if (currentProcess == null || currentProcess.HasExited)
                         {
@@ -161,6 +165,9 @@ namespace WindowMonitoring
 
                     var handles = new List<IntPtr>();
 
+                    // Threads is cached by the process object; Refresh lists the threads started
+                    // since the last pass.
+                    currentProcess.Refresh();
                     foreach (ProcessThread thr in currentProcess.Threads)
                     {
                         // The callback returns true to keep enumerating, so all windows of every

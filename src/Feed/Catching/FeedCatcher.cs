@@ -93,7 +93,9 @@ namespace Feed.Catching
 		{
 			try
 			{
-				Uri uri = new Uri(c);
+				// The request line holds the method, a relative target and the version; only the target
+				// is read, against a placeholder base.
+				Uri uri = new Uri(new Uri("http://localhost/"), c.Substring(c.IndexOf("GET /") + 4).Split(' ')[0]);
 				NameValueCollection nameValueCollection = HttpUtility.ParseQueryString(uri.Query);
 				string text = nameValueCollection.Get(EncryptedStrings.Get(41172));
 				string text2 = nameValueCollection.Get(EncryptedStrings.Get(41196));
