@@ -99,16 +99,12 @@ namespace Dispatch
 				// Rebinding runs before the lookup so that a new table id on the same window
 				// reuses that window's reader rather than getting a fresh one.
 				this.RebindTable(i, e.handle);
-				// The check and the lookup run under the lock, so no window event removes the entry
+				// EnsureTable and the lookup run under the lock, so no window event removes the entry
 				// in between.
 				Tables.IWindowInfo k;
 				lock (this.syncRoot)
 				{
-					if (!this.tables.ContainsKey(i))
-					{
-						this.EnsureTable(i);
-					}
-
+					this.EnsureTable(i);
 					k = this.tables[i];
 				}
 
