@@ -21,7 +21,7 @@ namespace BramebexHHGenerator
             IUnityContainer container = new UnityContainer();
             ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(container));
             container.RegisterSingleton<Messaging.EventAggregator>();
-            container.RegisterType<Tables.IWindowInfo, TableRunningInfo>(AWfAtxaeCY7bZKpCf1e.ServiceKey.ForwardedHandReader.ToString());
+            container.RegisterType<Tables.IWindowInfo, TableRunningInfo>(ServiceKey.ForwardedHandReader.ToString());
             container.RegisterSingleton<IHandDataParser, HandDataParser>();
             container.RegisterSingleton<IHandSender, HandSender>();
             container.RegisterSingleton<ITableWindowService, TableWindowService>();

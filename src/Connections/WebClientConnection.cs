@@ -14,7 +14,7 @@ namespace Connections
         /// <summary>
         /// Takes each request body.
         /// </summary>
-        private readonly L8aad1BarbY4uG45PjB.IDataReceiver receiver;
+        private readonly IDataReceiver receiver;
 
         /// <summary>
         /// The loopback port.
@@ -28,7 +28,7 @@ namespace Connections
 
         private EventHandler disconnected;
 
-        public WebClientConnection(L8aad1BarbY4uG45PjB.IDataReceiver receiver, int port)
+        public WebClientConnection(IDataReceiver receiver, int port)
         {
             this.receiver = receiver;
             this.port = port;

@@ -9,7 +9,7 @@ namespace Dispatch
 	/// <summary>
 	/// Base class that reads hands from a web client.
 	/// </summary>
-	internal class CommandDispatcher : PLNe4MqcZ3RdXrIRNa8.IMessageListener, vC8ykD7DtCY8fhvHnVl.IConnectionListener, L8aad1BarbY4uG45PjB.IDataReceiver, IDisposable
+	internal class CommandDispatcher : Messaging.IMessageListener, Connections.IConnectionListener, Connections.IDataReceiver, IDisposable
 	{
 		/// <summary>
 		/// The event aggregator.
@@ -70,12 +70,12 @@ namespace Dispatch
 		/// <summary>
 		/// The service key used to resolve the table readers.
 		/// </summary>
-		protected virtual AWfAtxaeCY7bZKpCf1e.ServiceKey ServiceKey
+		protected virtual ServiceKey ServiceKey
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			get
 			{
-				return AWfAtxaeCY7bZKpCf1e.ServiceKey.ForwardedHandReader;
+				return ServiceKey.ForwardedHandReader;
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace Dispatch
 					return;
 				}
 
-				uint i = QuAFNgqPJKNQxNwAokL.rRyo66qDKeVQ7LxVGPM.lTGlZi42WI(e.uid);
+				uint i = MessageIdParser.lTGlZi42WI(e.uid);
 				// Rebinding runs before the lookup so that a new table id on the same window
 				// reuses that window's reader rather than getting a fresh one.
 				this.RebindTable(i, e.handle);
@@ -259,7 +259,7 @@ namespace Dispatch
 				return;
 			}
 
-			int handle = QuAFNgqPJKNQxNwAokL.rRyo66qDKeVQ7LxVGPM.ofmlDPRgBv(e);
+			int handle = MessageIdParser.ofmlDPRgBv(e);
 			// The query is lazy: Any and Last both run it under the lock.
 			IEnumerable<KeyValuePair<uint, Tables.IWindowInfo>> k = this.tables.Where(x => ((System.IntPtr)x.Value.mUlFecdZiw()).ToInt32() == handle && !(x.Key == c));
 			lock (this.syncRoot)

@@ -1,7 +1,7 @@
 namespace Players
 {
 	/// Event published when a player has been removed.
-	[TOn8WIslFtvqRwRPYT.EventName("PlayerRemoved")]
+	[Messaging.EventName("PlayerRemoved")]
 	internal sealed class PlayerState
 	{
 		private int index;

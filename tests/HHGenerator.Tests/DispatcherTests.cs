@@ -26,7 +26,7 @@ namespace HHGenerator.Tests
         public DispatcherTests()
         {
             this.container = Bootstrapper.Configure();
-            this.container.RegisterType<Tables.IWindowInfo, RecordingReader>(AWfAtxaeCY7bZKpCf1e.ServiceKey.ForwardedHandReader.ToString());
+            this.container.RegisterType<Tables.IWindowInfo, RecordingReader>(ServiceKey.ForwardedHandReader.ToString());
             RecordingReader.Made.Clear();
         }
 
@@ -102,7 +102,7 @@ namespace HHGenerator.Tests
         [Fact]
         public void AReaderThatFailsIsLoggedAndTheNextMessageIsRead()
         {
-            this.container.RegisterType<Tables.IWindowInfo, RendatoCardCatcher.Utils.TableRunningInfo>(AWfAtxaeCY7bZKpCf1e.ServiceKey.ForwardedHandReader.ToString());
+            this.container.RegisterType<Tables.IWindowInfo, RendatoCardCatcher.Utils.TableRunningInfo>(ServiceKey.ForwardedHandReader.ToString());
             CommandDispatcher dispatcher = this.container.Resolve<CommandDispatcher>();
             using (LogCapture log = new LogCapture())
             {

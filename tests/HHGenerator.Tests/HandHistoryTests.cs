@@ -139,7 +139,7 @@ namespace HHGenerator.Tests
 
         private static TableRunningInfo NewReader()
         {
-            return (TableRunningInfo)ServiceLocator.Current.GetInstance<Tables.IWindowInfo>(AWfAtxaeCY7bZKpCf1e.ServiceKey.ForwardedHandReader.ToString());
+            return (TableRunningInfo)ServiceLocator.Current.GetInstance<Tables.IWindowInfo>(Dispatch.ServiceKey.ForwardedHandReader.ToString());
         }
 
         private static void Play(Tables.IWindowInfo reader, string url, params string[] commands)

@@ -20,7 +20,7 @@ namespace HHGenerator.Tests
         {
             IUnityContainer container = Bootstrapper.Configure();
             Assert.NotNull(container.Resolve<CommandDispatcher>());
-            Assert.IsType<TableRunningInfo>(ServiceLocator.Current.GetInstance<Tables.IWindowInfo>(AWfAtxaeCY7bZKpCf1e.ServiceKey.ForwardedHandReader.ToString()));
+            Assert.IsType<TableRunningInfo>(ServiceLocator.Current.GetInstance<Tables.IWindowInfo>(ServiceKey.ForwardedHandReader.ToString()));
 
             using (MainForm form = new MainForm())
             {

@@ -1,11 +1,11 @@
-namespace QuAFNgqPJKNQxNwAokL
+namespace Dispatch
 {
     using System.Globalization;
 
     /// <summary>
     /// Parses the ids of forwarded messages.
     /// </summary>
-    internal static class rRyo66qDKeVQ7LxVGPM
+    internal static class MessageIdParser
     {
         /// <summary>
         /// Turns the message key into the table id.

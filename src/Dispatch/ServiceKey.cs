@@ -1,4 +1,4 @@
-namespace AWfAtxaeCY7bZKpCf1e
+namespace Dispatch
 {
     /// <summary>
     /// The names that services are registered under.

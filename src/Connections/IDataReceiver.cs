@@ -1,4 +1,4 @@
-namespace L8aad1BarbY4uG45PjB
+namespace Connections
 {
     /// <summary>
     /// Receives the data that a connection reads.

@@ -1,4 +1,4 @@
-namespace vC8ykD7DtCY8fhvHnVl
+namespace Connections
 {
     /// <summary>
     /// Marks a listener of a connection.

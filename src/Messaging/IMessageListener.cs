@@ -1,4 +1,4 @@
-namespace PLNe4MqcZ3RdXrIRNa8
+namespace Messaging
 {
     /// <summary>
     /// A listener that is initialized before messages reach it.

@@ -1,4 +1,4 @@
-namespace TOn8WIslFtvqRwRPYT
+namespace Messaging
 {
     using System;
 
