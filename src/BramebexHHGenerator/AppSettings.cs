@@ -21,7 +21,7 @@ namespace BramebexHHGenerator
         /// <summary>
         /// Whether decoded messages are traced to the log.
         /// </summary>
-        public static bool KJircQIhsq()
+        public static bool GetTraceMessages()
         {
             return AppSettings.GetBool("TraceMessages");
         }

@@ -8,6 +8,6 @@ namespace Context
         /// <summary>
         /// The sink that traced messages go to.
         /// </summary>
-        Tracing.ILogSink uK3u67V0WZ();
+        Tracing.ILogSink GetLogSink();
     }
 }

@@ -15,7 +15,7 @@ namespace Context
             this.logSink = logSink;
         }
 
-        public Tracing.ILogSink uK3u67V0WZ()
+        public Tracing.ILogSink GetLogSink()
         {
             return this.logSink;
         }

@@ -62,9 +62,9 @@ namespace Dispatch
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public virtual void Initialize(Context.IInitContext c)
 		{
-			this.logSink = c.uK3u67V0WZ();
-			this.logMessages = BramebexHHGenerator.AppSettings.KJircQIhsq();
-			this.eventAggregator.El5FnyYd8j<WindowEvents.WindowHandleEvent>(new System.Action<WindowEvents.WindowHandleEvent>(this.OnEventPublished));
+			this.logSink = c.GetLogSink();
+			this.logMessages = BramebexHHGenerator.AppSettings.GetTraceMessages();
+			this.eventAggregator.Subscribe<WindowEvents.WindowHandleEvent>(new System.Action<WindowEvents.WindowHandleEvent>(this.OnEventPublished));
 		}
 
 		/// <summary>
@@ -95,7 +95,7 @@ namespace Dispatch
 					return;
 				}
 
-				uint i = MessageIdParser.lTGlZi42WI(e.uid);
+				uint i = MessageIdParser.ParseTableId(e.uid);
 				// Rebinding runs before the lookup so that a new table id on the same window
 				// reuses that window's reader rather than getting a fresh one.
 				this.RebindTable(i, e.handle);
@@ -128,12 +128,12 @@ namespace Dispatch
 				{
 					// The matches are copied to an array before removal, so the dictionary is not
 					// changed while it is being enumerated.
-					Tables.IWindowInfo[] o = this.tables.Values.Where(x => (System.IntPtr)x.mUlFecdZiw() == c.Handle()).ToArray();
+					Tables.IWindowInfo[] o = this.tables.Values.Where(x => (System.IntPtr)x.WindowHandle() == c.Handle()).ToArray();
 					foreach (Tables.IWindowInfo t in o)
 					{
-						if (this.tables.ContainsKey(t.yrkFmXB5NE()))
+						if (this.tables.ContainsKey(t.TableId()))
 						{
-							this.tables.Remove(t.yrkFmXB5NE());
+							this.tables.Remove(t.TableId());
 						}
 					}
 				}
@@ -154,7 +154,7 @@ namespace Dispatch
 			string e = this.DecodeMessage(c);
 			if (this.logSink != null && this.logMessages)
 			{
-				this.logSink.d74sQvfvTI(e);
+				this.logSink.Write(e);
 			}
 
 			try
@@ -241,7 +241,7 @@ namespace Dispatch
 					// The reader is resolved by the ServiceKey name, so a subclass chooses its
 					// reader by overriding ServiceKey.
 					Tables.IWindowInfo k = ServiceLocator.Current.GetInstance<Tables.IWindowInfo>(this.ServiceKey.ToString());
-					k.FYlFQpwE4L(c);
+					k.SetTableId(c);
 					this.tables.Add(c, k);
 				}
 			}
@@ -261,7 +261,7 @@ namespace Dispatch
 
 			int handle = MessageIdParser.ofmlDPRgBv(e);
 			// The query is lazy: Any and Last both run it under the lock.
-			IEnumerable<KeyValuePair<uint, Tables.IWindowInfo>> k = this.tables.Where(x => ((System.IntPtr)x.Value.mUlFecdZiw()).ToInt32() == handle && !(x.Key == c));
+			IEnumerable<KeyValuePair<uint, Tables.IWindowInfo>> k = this.tables.Where(x => ((System.IntPtr)x.Value.WindowHandle()).ToInt32() == handle && !(x.Key == c));
 			lock (this.syncRoot)
 			{
 				if (k.Any())
@@ -272,7 +272,7 @@ namespace Dispatch
 					KeyValuePair<uint, Tables.IWindowInfo> s = k.Last();
 					this.tables.Remove(s.Key);
 					this.tables[c] = s.Value;
-					s.Value.FYlFQpwE4L(c);
+					s.Value.SetTableId(c);
 				}
 			}
 		}
@@ -295,7 +295,7 @@ namespace Dispatch
 		{
 			try
 			{
-				c.XssFW9eLCk<BramebexHHGenerator.Catcher.CatcherJsonDataObject>(e);
+				c.ProcessData<BramebexHHGenerator.Catcher.CatcherJsonDataObject>(e);
 			}
 			catch (System.Exception i)
 			{
@@ -312,7 +312,7 @@ namespace Dispatch
 		public virtual void Dispose()
 		{
 			// Only the subscription is removed; the table readers stay in the dictionary.
-			this.eventAggregator.ERTFi9d5II<WindowEvents.WindowHandleEvent>(new System.Action<WindowEvents.WindowHandleEvent>(this.OnEventPublished));
+			this.eventAggregator.Unsubscribe<WindowEvents.WindowHandleEvent>(new System.Action<WindowEvents.WindowHandleEvent>(this.OnEventPublished));
 		}
 	}
 }

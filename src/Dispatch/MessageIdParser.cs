@@ -10,7 +10,7 @@ namespace Dispatch
         /// <summary>
         /// Turns the message key into the table id.
         /// </summary>
-        public static uint lTGlZi42WI(string uid)
+        public static uint ParseTableId(string uid)
         {
             return uint.Parse(uid, CultureInfo.InvariantCulture);
         }

@@ -24,7 +24,7 @@ namespace Logging
         /// <summary>
         /// Writes a fatal entry under a category.
         /// </summary>
-        public static void z9g6mnI1ad(string category, Exception exception)
+        public static void Fatal(string category, Exception exception)
         {
             Logger.log.Write(category, exception != null ? exception.Message : string.Empty, exception, LogMessageType.Fatal);
         }

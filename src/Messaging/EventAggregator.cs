@@ -16,7 +16,7 @@ namespace Messaging
         /// <summary>
         /// Subscribes to events of type T.
         /// </summary>
-        public void El5FnyYd8j<T>(Action<T> action)
+        public void Subscribe<T>(Action<T> action)
         {
             lock (this.subscribers)
             {
@@ -34,7 +34,7 @@ namespace Messaging
         /// <summary>
         /// Removes a subscription; an equal delegate removes it.
         /// </summary>
-        public void ERTFi9d5II<T>(Action<T> action)
+        public void Unsubscribe<T>(Action<T> action)
         {
             lock (this.subscribers)
             {

@@ -10,21 +10,21 @@ namespace Tables
         /// <summary>
         /// The table's window handle.
         /// </summary>
-        IntPtr mUlFecdZiw();
+        IntPtr WindowHandle();
 
         /// <summary>
         /// The table id.
         /// </summary>
-        uint yrkFmXB5NE();
+        uint TableId();
 
         /// <summary>
         /// Sets the table id.
         /// </summary>
-        void FYlFQpwE4L(uint id);
+        void SetTableId(uint id);
 
         /// <summary>
         /// Reads a forwarded message.
         /// </summary>
-        void XssFW9eLCk<T>(T data);
+        void ProcessData<T>(T data);
     }
 }

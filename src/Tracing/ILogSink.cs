@@ -5,6 +5,6 @@ namespace Tracing
     /// </summary>
     internal interface ILogSink
     {
-        void d74sQvfvTI(string message);
+        void Write(string message);
     }
 }

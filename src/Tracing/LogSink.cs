@@ -5,7 +5,7 @@ namespace Tracing
     /// </summary>
     internal class LogSink : ILogSink
     {
-        public void d74sQvfvTI(string message)
+        public void Write(string message)
         {
             Logging.Logger.Debug(typeof(LogSink), this, message);
         }

@@ -53,7 +53,7 @@ namespace HHGenerator.Tests
             Assert.Equal("7", data.uid);
             Assert.Equal("SERIAL_READY", data.cmd.pid);
             Assert.Equal(3, data.cmd.seat);
-            Assert.Equal(7u, RecordingReader.Made[0].yrkFmXB5NE());
+            Assert.Equal(7u, RecordingReader.Made[0].TableId());
         }
 
         [Fact]
@@ -90,7 +90,7 @@ namespace HHGenerator.Tests
             DispatcherTests.Send(dispatcher, 7, "{handle:'0x20'}", "{pid:'D'}");
             Assert.Equal(2, RecordingReader.Made.Count);
             Assert.Equal(new[] { "A", "B", "C" }, RecordingReader.Made[0].Received.Select(x => x.cmd.pid));
-            Assert.Equal(8u, RecordingReader.Made[0].yrkFmXB5NE());
+            Assert.Equal(8u, RecordingReader.Made[0].TableId());
 
             ServiceLocator.Current.GetInstance<Messaging.EventAggregator>().Publish(new WindowEvents.WindowHandleEvent(new IntPtr(0x10)));
             DispatcherTests.Send(dispatcher, 8, "{handle:'0x30'}", "{pid:'E'}");
@@ -153,13 +153,13 @@ namespace HHGenerator.Tests
                 RecordingReader.Made.Add(this);
             }
 
-            public IntPtr mUlFecdZiw() => this.handle;
+            public IntPtr WindowHandle() => this.handle;
 
-            public uint yrkFmXB5NE() => this.id;
+            public uint TableId() => this.id;
 
-            public void FYlFQpwE4L(uint c) => this.id = c;
+            public void SetTableId(uint id) => this.id = id;
 
-            public void XssFW9eLCk<T>(T c)
+            public void ProcessData<T>(T c)
             {
                 CatcherJsonDataObject data = (CatcherJsonDataObject)(object)c;
                 this.handle = data.handle != null ? new IntPtr(CatcherHelper.ParseHandle(data.handle)) : this.handle;

@@ -146,7 +146,7 @@ namespace HHGenerator.Tests
         {
             foreach (string command in commands)
             {
-                reader.XssFW9eLCk(new CatcherJsonDataObject { uid = "1", handle = "0x1A", url = url, cmd = JsonConvert.DeserializeObject<CommandJsonDataObject>(command) });
+                reader.ProcessData(new CatcherJsonDataObject { uid = "1", handle = "0x1A", url = url, cmd = JsonConvert.DeserializeObject<CommandJsonDataObject>(command) });
             }
         }
 

@@ -175,13 +175,11 @@ namespace RendatoCardCatcher.Utils
 
         public bool IsEmulatedTournament { get; private set; }
 
-        IntPtr Tables.IWindowInfo.mUlFecdZiw() => this.TableWindowHandle;
+        IntPtr Tables.IWindowInfo.WindowHandle() => this.TableWindowHandle;
 
-        uint Tables.IWindowInfo.yrkFmXB5NE() => this.ClientId;
+        uint Tables.IWindowInfo.TableId() => this.ClientId;
 
-        void Tables.IWindowInfo.FYlFQpwE4L(uint c) => this.ClientId = c;
-
-        void Tables.IWindowInfo.XssFW9eLCk<T>(T c) => this.ProcessData(c);
+        void Tables.IWindowInfo.SetTableId(uint id) => this.ClientId = id;
 
         public virtual void ProcessData<T>(T data)
         {
