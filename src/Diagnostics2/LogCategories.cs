@@ -12,13 +12,5 @@ namespace Diagnostics2
         {
             return "HHGenerator";
         }
-
-        /// <summary>
-        /// The default category.
-        /// </summary>
-        public static string xOLCx93g0A()
-        {
-            return LogCategories.Default();
-        }
     }
 }

@@ -112,7 +112,7 @@ namespace Dispatch
 			}
 			catch (System.Exception o)
 			{
-				Logging.Logger.CKr6YFvZWK(Diagnostics2.LogCategories.xOLCx93g0A(), this, Strings.Resources.PepD9sAI71(29162), o);
+				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, Strings.Resources.PepD9sAI71(29162), o);
 			}
 		}
 
@@ -217,13 +217,13 @@ namespace Dispatch
 				}
 				catch (System.Exception x)
 				{
-					Logging.Logger.CKr6YFvZWK(Diagnostics2.LogCategories.xOLCx93g0A(), this, string.Format(Strings.Resources.PepD9sAI71(29232), (object)o), x);
+					Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29232), (object)o), x);
 					return null;
 				}
 			}
 			catch (System.Exception y)
 			{
-				Logging.Logger.CKr6YFvZWK(Diagnostics2.LogCategories.xOLCx93g0A(), this, string.Format(Strings.Resources.PepD9sAI71(29290), (object)e), y);
+				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29290), (object)e), y);
 				return null;
 			}
 		}
@@ -259,7 +259,7 @@ namespace Dispatch
 				return;
 			}
 
-			int handle = MessageIdParser.ofmlDPRgBv(e);
+			int handle = BramebexHHGenerator.Catcher.CatcherHelper.ParseHandle(e);
 			// The query is lazy: Any and Last both run it under the lock.
 			IEnumerable<KeyValuePair<uint, Tables.IWindowInfo>> k = this.tables.Where(x => ((System.IntPtr)x.Value.WindowHandle()).ToInt32() == handle && !(x.Key == c));
 			lock (this.syncRoot)
@@ -301,7 +301,7 @@ namespace Dispatch
 			{
 				// Reader failures get their own log message, separate from the parse failures in
 				// OnDataReceived.
-				Logging.Logger.CKr6YFvZWK(Diagnostics2.LogCategories.xOLCx93g0A(), this, Strings.Resources.PepD9sAI71(29396), i);
+				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, Strings.Resources.PepD9sAI71(29396), i);
 			}
 		}
 

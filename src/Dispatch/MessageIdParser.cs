@@ -14,13 +14,5 @@ namespace Dispatch
         {
             return uint.Parse(uid, CultureInfo.InvariantCulture);
         }
-
-        /// <summary>
-        /// Parses a window handle written as hex, such as 0x1A2B.
-        /// </summary>
-        public static int ofmlDPRgBv(string handle)
-        {
-            return BramebexHHGenerator.Catcher.CatcherHelper.ParseHandle(handle);
-        }
     }
 }

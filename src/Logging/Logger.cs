@@ -14,14 +14,6 @@ namespace Logging
         private static readonly ILogger log = new Log4NetLogger();
 
         /// <summary>
-        /// Writes an error entry under a category.
-        /// </summary>
-        public static void CKr6YFvZWK(string category, object source, object message, Exception exception)
-        {
-            Logger.log.Write(category, Logger.Describe(source, message), exception, LogMessageType.Error);
-        }
-
-        /// <summary>
         /// Writes a fatal entry under a category.
         /// </summary>
         public static void Fatal(string category, Exception exception)
@@ -34,7 +26,7 @@ namespace Logging
         /// </summary>
         public static void Error(string category, object source, object message, Exception exception)
         {
-            Logger.CKr6YFvZWK(category, source, message, exception);
+            Logger.log.Write(category, Logger.Describe(source, message), exception, LogMessageType.Error);
         }
 
         /// <summary>

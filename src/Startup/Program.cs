@@ -43,7 +43,7 @@ namespace Startup
 			try
 			{
 				System.Windows.Forms.MessageBox.Show(Strings.Resources.PepD9sAI71(25438), Strings.Resources.PepD9sAI71(5098), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
-				Logging.Logger.Fatal(Diagnostics2.LogCategories.xOLCx93g0A(), c);
+				Logging.Logger.Fatal(Diagnostics2.LogCategories.Default(), c);
 			}
 			finally
 			{
