@@ -64,7 +64,7 @@ namespace Dispatch
 		{
 			this.logSink = c.GetLogSink();
 			this.logMessages = BramebexHHGenerator.AppSettings.GetTraceMessages();
-			this.eventAggregator.Subscribe<WindowEvents.WindowHandleEvent>(new System.Action<WindowEvents.WindowHandleEvent>(this.OnEventPublished));
+			this.eventAggregator.Subscribe<WindowEvents.WindowHandleEvent>(this.OnEventPublished);
 		}
 
 		/// <summary>
@@ -128,7 +128,7 @@ namespace Dispatch
 				{
 					// The matches are copied to an array before removal, so the dictionary is not
 					// changed while it is being enumerated.
-					Tables.IWindowInfo[] o = this.tables.Values.Where(x => (System.IntPtr)x.WindowHandle() == c.Handle()).ToArray();
+					Tables.IWindowInfo[] o = this.tables.Values.Where(x => x.WindowHandle() == c.Handle()).ToArray();
 					foreach (Tables.IWindowInfo t in o)
 					{
 						if (this.tables.ContainsKey(t.TableId()))
@@ -217,13 +217,13 @@ namespace Dispatch
 				}
 				catch (System.Exception x)
 				{
-					Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29232), (object)o), x);
+					Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29232), o), x);
 					return null;
 				}
 			}
 			catch (System.Exception y)
 			{
-				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29290), (object)e), y);
+				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29290), e), y);
 				return null;
 			}
 		}
@@ -261,7 +261,7 @@ namespace Dispatch
 
 			int handle = BramebexHHGenerator.Catcher.CatcherHelper.ParseHandle(e);
 			// The query is lazy: Any and Last both run it under the lock.
-			IEnumerable<KeyValuePair<uint, Tables.IWindowInfo>> k = this.tables.Where(x => ((System.IntPtr)x.Value.WindowHandle()).ToInt32() == handle && !(x.Key == c));
+			IEnumerable<KeyValuePair<uint, Tables.IWindowInfo>> k = this.tables.Where(x => x.Value.WindowHandle().ToInt32() == handle && x.Key != c);
 			lock (this.syncRoot)
 			{
 				if (k.Any())
@@ -295,7 +295,7 @@ namespace Dispatch
 		{
 			try
 			{
-				c.ProcessData<BramebexHHGenerator.Catcher.CatcherJsonDataObject>(e);
+				c.ProcessData(e);
 			}
 			catch (System.Exception i)
 			{
@@ -312,7 +312,7 @@ namespace Dispatch
 		public virtual void Dispose()
 		{
 			// Only the subscription is removed; the table readers stay in the dictionary.
-			this.eventAggregator.Unsubscribe<WindowEvents.WindowHandleEvent>(new System.Action<WindowEvents.WindowHandleEvent>(this.OnEventPublished));
+			this.eventAggregator.Unsubscribe<WindowEvents.WindowHandleEvent>(this.OnEventPublished);
 		}
 	}
 }

@@ -1,5 +1,7 @@
 namespace Players
 {
+	using System.Linq;
+
 	/// Event published when a player has been removed.
 	[Messaging.EventName("PlayerRemoved")]
 	internal sealed class PlayerState
@@ -56,17 +58,16 @@ namespace Players
 		{
 			// Takes the four bytes at offsets 4 to 7. If the list holds fewer than 8 bytes, the
 			// array is shorter than 4 and BitConverter.ToInt32 throws.
-			byte[] e = System.Linq.Enumerable.ToArray<byte>(System.Linq.Enumerable.Take<byte>((System.Collections.Generic.IEnumerable<byte>)System.Linq.Enumerable.ToArray<byte>(System.Linq.Enumerable.Skip<byte>((System.Collections.Generic.IEnumerable<byte>)c, 4)), 4));
+			byte[] e = c.Skip(4).Take(4).ToArray();
 			// The raw value is read in machine byte order and raised by one without an overflow
 			// check. For example, bytes 02 00 00 00 give Index 3.
-			int i = System.BitConverter.ToInt32(e, 0) + 1;
-			return i;
+			return System.BitConverter.ToInt32(e, 0) + 1;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public override string ToString()
 		{
-			return string.Format(Strings.Resources.PepD9sAI71(6498), (object)this.Index, (object)this.IsActive);
+			return string.Format(Strings.Resources.PepD9sAI71(6498), this.Index, this.IsActive);
 		}
 	}
 }

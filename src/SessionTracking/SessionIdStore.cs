@@ -16,7 +16,7 @@ namespace SessionTracking
     {
         private ConcurrentDictionary<IntPtr, int> sessionsByHandle;
 
-        public SessionIdStore() : base()
+        public SessionIdStore()
         {
             sessionsByHandle = new ConcurrentDictionary<IntPtr, int>();
         }

@@ -12,11 +12,11 @@ namespace Startup
 		{
 			// The handlers are attached before Application.Run, so failures in the form's
 			// construction and message loop reach HandleFatalException.
-			Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(Program.OnThreadException);
+			Application.ThreadException += Program.OnThreadException;
 			// CatchException sends UI-thread exceptions to ThreadException instead of the default
 			// dialog. It must be set before any control is created.
 			Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
-			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(Program.OnUnhandledException);
+			AppDomain.CurrentDomain.UnhandledException += Program.OnUnhandledException;
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
 			Application.Run(new BramebexHHGenerator.MainForm());

@@ -183,7 +183,7 @@ namespace RendatoCardCatcher.Utils
 
         public virtual void ProcessData<T>(T data)
         {
-            var catcherData = (object)data as CatcherJsonDataObject;
+            var catcherData = data as CatcherJsonDataObject;
             if (catcherData == null)
             {
                 throw new ArgumentNullException(nameof(data));
@@ -479,7 +479,7 @@ namespace RendatoCardCatcher.Utils
                             //insert fold info here
                             var fold = new CommandJsonDataObject
                             {
-                                btn = 1024,
+                                btn = (int)ButtonEnum.Fold,
                                 seat = this.HeroSeat,
                                 account = this.heroAccount
                             };
@@ -542,7 +542,7 @@ namespace RendatoCardCatcher.Utils
                     {
                         // In replay, SERIAL_FINISHED sets starting stacks only before play is
                         // under way. Zero cash is ignored.
-                        if (this.CurrentTableState == 0 || this.CurrentTableState == TableState.Preparing)
+                        if (this.CurrentTableState == TableState.Unknown || this.CurrentTableState == TableState.Preparing)
                         {
                             if (c.cash > 0)
                             {
@@ -959,12 +959,12 @@ namespace RendatoCardCatcher.Utils
         private void AddBetAction(CommandJsonDataObject c)
         {
             var button = int.Parse(c.btn.ToString());
-            // Button 4 is a call and 2 is a check. Every other button value is recorded as a
-            // raise.
+            // The call and check buttons give those actions. Every other button value is recorded
+            // as a raise.
             var action = button switch
             {
-                4 => PlayerActionEnum.Call,
-                2 => PlayerActionEnum.Check,
+                (int)ButtonEnum.Call => PlayerActionEnum.Call,
+                (int)ButtonEnum.Check => PlayerActionEnum.Check,
                 _ => PlayerActionEnum.Raise
             };
 
@@ -1054,7 +1054,7 @@ namespace RendatoCardCatcher.Utils
                         account = accounts[index],
                         bet = 0,
                         raise = 0,
-                        btn = 16384,
+                        btn = (int)ButtonEnum.Ante,
                         ante = antes[index],
                         seat = seat
                     };
@@ -1285,7 +1285,7 @@ namespace RendatoCardCatcher.Utils
             var newState = (TableState)tableState;
             // The first state seen for a hand must be Initializing or Preparing. Any other first
             // state marks the hand invalid.
-            if (this.CurrentTableState == 0 && newState != TableState.Initializing &&
+            if (this.CurrentTableState == TableState.Unknown && newState != TableState.Initializing &&
                 newState != TableState.Preparing)
             {
                 this.IsInvalidHand = true;
@@ -1314,8 +1314,8 @@ namespace RendatoCardCatcher.Utils
 
             var oldIndex = CatcherHelper.IndexOf(stateOrder, x => x == (int)this.CurrentTableState);
             var newIndex = CatcherHelper.IndexOf(stateOrder, x => x == tableState);
-            if (this.CurrentTableState != 0
-                && newState != 0
+            if (this.CurrentTableState != TableState.Unknown
+                && newState != TableState.Unknown
                 && newState != TableState.ShowDown
                 && newState != TableState.ShowStacks
                 && newIndex - oldIndex != 1)
@@ -1430,7 +1430,7 @@ namespace RendatoCardCatcher.Utils
 
             var handPhase = new HandPhaseV2();
             handPhase.Phase = HandPhaseEnum.WaitingForBB;
-            handPhase.PhaseCode = 4;
+            handPhase.PhaseCode = (int)HandPhaseEnum.WaitingForBB;
             // If there is no DealerSeat command, FindIndex gives -1 and the phase is inserted at
             // index 0.
             this.AddCommand(CommandCodeEnum.HandPhaseV2, handPhase, dealerIndex + 1);
@@ -1446,23 +1446,22 @@ namespace RendatoCardCatcher.Utils
                 return;
             }
 
-            Func<PlayerActionEnum, int> findActionIndex = this.FindActionIndex;
             // A post found at index 0 counts as not found because of the <= 0 test. The search
             // falls back from Post to PostBB to PostSB. If none is found the index is -1, and the
             // phase goes to index 0.
-            var postIndex = findActionIndex.Invoke(PlayerActionEnum.Post);
+            var postIndex = this.FindActionIndex(PlayerActionEnum.Post);
             if (postIndex <= 0)
             {
-                postIndex = findActionIndex.Invoke(PlayerActionEnum.PostBB);
+                postIndex = this.FindActionIndex(PlayerActionEnum.PostBB);
                 if (postIndex <= 0)
                 {
-                    postIndex = findActionIndex.Invoke(PlayerActionEnum.PostSB);
+                    postIndex = this.FindActionIndex(PlayerActionEnum.PostSB);
                 }
             }
 
             var handPhase = new HandPhaseV2();
             handPhase.Phase = HandPhaseEnum.Preflop;
-            handPhase.PhaseCode = 8;
+            handPhase.PhaseCode = (int)HandPhaseEnum.Preflop;
             this.AddCommand(CommandCodeEnum.HandPhaseV2, handPhase, postIndex + 1);
         }
 
