@@ -33,8 +33,8 @@ namespace RendatoCardCatcher.Utils
             new Dictionary<long, Dictionary<int, string>>();
 
         protected ManualResetEventSlim nextHandEvent;
-        protected List<Command> betAmounts;
-        protected List<Command> skippedCommands;
+        protected List<Command> handCommands;
+        protected List<Command> carriedOverCommands;
         protected Dictionary<int, int> startingStacks;
         protected Dictionary<int, int> lastStacks;
         protected Dictionary<int, int> regSeatNumbers;
@@ -42,7 +42,7 @@ namespace RendatoCardCatcher.Utils
         protected bool stackInfoReceived;
         protected bool startingStacksAdded;
         protected bool currentStacksAdded;
-        protected IHandDataParser tDataParser;
+        protected IHandDataParser handDataParser;
         protected bool matchChanged;
         protected ICommunicator communicator;
         protected IHandSender handSender;
@@ -60,7 +60,7 @@ namespace RendatoCardCatcher.Utils
             this.PlayerNames = new Dictionary<int, string>();
             this.communicator = ServiceLocator.Current.GetInstance<ICommunicator>();
             this.handSender = ServiceLocator.Current.GetInstance<IHandSender>();
-            this.tDataParser = ServiceLocator.Current.GetInstance<IHandDataParser>();
+            this.handDataParser = ServiceLocator.Current.GetInstance<IHandDataParser>();
             this.tableWindowService = ServiceLocator.Current.GetInstance<ITableWindowService>();
             this.windowHelper = ServiceLocator.Current.GetInstance<IWindowHelper>();
             this.InitializeState();
@@ -68,8 +68,8 @@ namespace RendatoCardCatcher.Utils
 
         private void InitializeState()
         {
-            this.betAmounts = new List<Command>();
-            this.skippedCommands = new List<Command>();
+            this.handCommands = new List<Command>();
+            this.carriedOverCommands = new List<Command>();
             this.startingStacks = new Dictionary<int, int>();
             this.lastStacks = new Dictionary<int, int>();
             // Seats 1 to 9 start with RegSeatNo 0, so lookups for any seat in that range succeed
@@ -442,7 +442,7 @@ namespace RendatoCardCatcher.Utils
                     this.IsReplay = true;
                     break;
                 case "LOCK_CARD":
-                    if (!this.IsReplay || this.betAmounts.Count <= 0)
+                    if (!this.IsReplay || this.handCommands.Count <= 0)
                     {
                         break;
                     }
@@ -453,7 +453,7 @@ namespace RendatoCardCatcher.Utils
                     // startingStacks. If none exists, heroAccount keeps its earlier value.
                     if (!this.stackInfoReceived && this.HeroSeat != 0)
                     {
-                        var heroStack = this.betAmounts
+                        var heroStack = this.handCommands
                             .FindByCommandType<SetStackInfo>(CommandCodeEnum.SetStack)
                             .LastOrDefault(this.IsHeroStack);
                         if (heroStack != null)
@@ -472,7 +472,7 @@ namespace RendatoCardCatcher.Utils
 
                         this.Validate();
 
-                        if (!this.IsInvalidHand && !this.betAmounts
+                        if (!this.IsInvalidHand && !this.handCommands
                                 .FindByCommandType<PlayerActionInfo>(CommandCodeEnum.PlayerAction)
                                 .Any(this.IsHeroFold))
                         {
@@ -594,7 +594,7 @@ namespace RendatoCardCatcher.Utils
 
                     // HandRunner gets a copy of the command list, so the Reset below does not
                     // empty the hand being sent.
-                    var hand = new HandRunner(this.betAmounts.ToList());
+                    var hand = new HandRunner(this.handCommands.ToList());
                     hand.Velocity = this.Velocity;
                     hand.TableType = this.TableType;
                     hand.GameType = this.GameType;
@@ -627,7 +627,7 @@ namespace RendatoCardCatcher.Utils
                     // from the next hand on.
                     this.UpdatePlayerNames(hand, true);
                     this.AddMissingPlayerNames(hand);
-                    var document = this.tDataParser.BuildHandHistory(hand, this, out var isPartial);
+                    var document = this.handDataParser.BuildHandHistory(hand, this, out var isPartial);
                     this.UpdatePlayerNames(hand, false);
 
                     if (this.LogTournamentDetails)
@@ -726,13 +726,13 @@ namespace RendatoCardCatcher.Utils
         /// </summary>
         private void RemoveNotEnoughPlayersPhases()
         {
-            var phases = this.betAmounts.Where(x =>
+            var phases = this.handCommands.Where(x =>
                     x.CommandCodeEnum == CommandCodeEnum.HandPhaseV2 && x.CommandObject != null &&
                     x.CommandObject is HandPhaseV2 phase && phase.Phase == HandPhaseEnum.NotEnoughPlayers)
                 .ToArray();
             foreach (var command in phases)
             {
-                this.betAmounts.Remove(command);
+                this.handCommands.Remove(command);
             }
         }
 
@@ -768,10 +768,10 @@ namespace RendatoCardCatcher.Utils
 
             if (this.IsReplay == false)
             {
-                // Seat changes from the finished hand are queued before Reset clears betAmounts.
+                // Seat changes from the finished hand are queued before Reset clears handCommands.
                 // Doing it in the other order would lose them. In replay nothing is cleared and
                 // only the invalid flag is lifted.
-                var carriedOver = this.betAmounts
+                var carriedOver = this.handCommands
                     .Where(x => x.CommandCodeEnum == CommandCodeEnum.PlayerAdded ||
                                 x.CommandCodeEnum == CommandCodeEnum.PlayerRemoved).ToArray();
                 carriedOver.ForEach(this.CarryOverCommand);
@@ -786,8 +786,8 @@ namespace RendatoCardCatcher.Utils
 
             // The queued seat changes go in after the HandNumberTableName command. That keeps it
             // at index 0, where the stack inserts rely on it.
-            this.betAmounts.AddRange(this.skippedCommands);
-            this.skippedCommands.Clear();
+            this.handCommands.AddRange(this.carriedOverCommands);
+            this.carriedOverCommands.Clear();
             this.nextHandEvent.Set();
         }
 
@@ -849,7 +849,7 @@ namespace RendatoCardCatcher.Utils
         /// </summary>
         private void Reset()
         {
-            this.betAmounts.Clear();
+            this.handCommands.Clear();
             this.startingStacks.Clear();
             this.lastStacks.Clear();
             this.DealerSeatNumber = 0;
@@ -1084,11 +1084,11 @@ namespace RendatoCardCatcher.Utils
             };
             if (i > -1)
             {
-                this.betAmounts.Insert(i, command);
+                this.handCommands.Insert(i, command);
             }
             else
             {
-                this.betAmounts.Add(command);
+                this.handCommands.Add(command);
             }
 
             // Once STACK_INFORMATION has arrived the hand counts as complete. Seat changes that
@@ -1108,7 +1108,7 @@ namespace RendatoCardCatcher.Utils
                         playerRemoved.IsCarriedOver = true;
                     }
 
-                    this.skippedCommands.Add(command);
+                    this.carriedOverCommands.Add(command);
                 }
             }
         }
@@ -1236,19 +1236,19 @@ namespace RendatoCardCatcher.Utils
         /// </summary>
         private void Validate()
         {
-            if (this.betAmounts.Any(x => x.CommandCodeEnum == CommandCodeEnum.HandNumberTableName) == false)
+            if (this.handCommands.Any(x => x.CommandCodeEnum == CommandCodeEnum.HandNumberTableName) == false)
             {
                 this.IsInvalidHand = true;
                 return;
             }
 
-            if (this.betAmounts.Any(x => x.CommandCodeEnum == CommandCodeEnum.PlayerAction) == false)
+            if (this.handCommands.Any(x => x.CommandCodeEnum == CommandCodeEnum.PlayerAction) == false)
             {
                 this.IsInvalidHand = true;
                 return;
             }
 
-            var communityCards = this.betAmounts
+            var communityCards = this.handCommands
                 .FindByCommandType<CommunityCardInfo>(CommandCodeEnum.CommunityCard).ToArray();
 
             //anything over 5 community cards is bad
@@ -1375,7 +1375,7 @@ namespace RendatoCardCatcher.Utils
                 // that phase, so walking seats in descending order leaves them in ascending order
                 // behind it. AddPreflopPhase runs first in ProcessCommand, so a Preflop phase is
                 // there to find.
-                var index = this.betAmounts.FindIndex(x =>
+                var index = this.handCommands.FindIndex(x =>
                     x.CommandCodeEnum == CommandCodeEnum.HandPhaseV2 &&
                     ((HandPhaseV2)x.CommandObject).Phase == HandPhaseEnum.Preflop);
                 this.AddCommand(CommandCodeEnum.SetStack, setStack, index + 1);
@@ -1386,7 +1386,7 @@ namespace RendatoCardCatcher.Utils
 
         protected virtual void UpdateHandNumberTableName()
         {
-            var handNumberTableName = this.betAmounts
+            var handNumberTableName = this.handCommands
                 .FindByCommandType<HandNumberTableName>(CommandCodeEnum.HandNumberTableName)
                 .FirstOrDefault();
             if (handNumberTableName == null)
@@ -1407,7 +1407,7 @@ namespace RendatoCardCatcher.Utils
             handNumberTableName.FinishPlace = this.FinishPlace;
 
             // Commands recorded before the hand number was known carry 0 and are stamped now.
-            foreach (var command in this.betAmounts)
+            foreach (var command in this.handCommands)
             {
                 if (command.HandNumber == 0)
                 {
@@ -1418,7 +1418,7 @@ namespace RendatoCardCatcher.Utils
 
         private void AddWaitingPhase()
         {
-            var waitingPhase = this.betAmounts
+            var waitingPhase = this.handCommands
                 .FindByCommandType<HandPhaseV2>(CommandCodeEnum.HandPhaseV2)
                 .FirstOrDefault(x => x.Phase == HandPhaseEnum.WaitingForBB);
             if (waitingPhase != null)
@@ -1426,7 +1426,7 @@ namespace RendatoCardCatcher.Utils
                 return;
             }
 
-            var dealerIndex = this.betAmounts.FindIndex(x => x.CommandCodeEnum == CommandCodeEnum.DealerSeat);
+            var dealerIndex = this.handCommands.FindIndex(x => x.CommandCodeEnum == CommandCodeEnum.DealerSeat);
 
             var handPhase = new HandPhaseV2();
             handPhase.Phase = HandPhaseEnum.WaitingForBB;
@@ -1438,7 +1438,7 @@ namespace RendatoCardCatcher.Utils
 
         private void AddPreflopPhase()
         {
-            var preflopPhase = this.betAmounts
+            var preflopPhase = this.handCommands
                 .FindByCommandType<HandPhaseV2>(CommandCodeEnum.HandPhaseV2)
                 .FirstOrDefault(x => x.Phase == HandPhaseEnum.Preflop);
             if (preflopPhase != null)
@@ -1467,7 +1467,7 @@ namespace RendatoCardCatcher.Utils
 
         private void AddEmptyPocketCards()
         {
-            var pocketCards = this.betAmounts
+            var pocketCards = this.handCommands
                 .FindByCommandType<PocketCardsInfo>(CommandCodeEnum.PocketCards)
                 .FirstOrDefault();
             if (pocketCards != null)
@@ -1475,7 +1475,7 @@ namespace RendatoCardCatcher.Utils
                 return;
             }
 
-            var preflopIndex = this.betAmounts.FindIndex(x =>
+            var preflopIndex = this.handCommands.FindIndex(x =>
                 x.CommandCodeEnum == CommandCodeEnum.HandPhaseV2 &&
                 ((HandPhaseV2)x.CommandObject).Phase == HandPhaseEnum.Preflop);
 
@@ -1766,12 +1766,12 @@ namespace RendatoCardCatcher.Utils
                 ((PlayerRemovedInfo)c.CommandObject).IsCarriedOver = true;
             }
 
-            this.skippedCommands.Add(c);
+            this.carriedOverCommands.Add(c);
         }
 
         private int FindActionIndex(PlayerActionEnum actionType)
         {
-            return this.betAmounts.FindIndex(x =>
+            return this.handCommands.FindIndex(x =>
                 x.CommandCodeEnum == CommandCodeEnum.PlayerAction &&
                 ((PlayerActionInfo)x.CommandObject).Action == actionType);
         }
