@@ -60,9 +60,9 @@ namespace Dispatch
 		/// Initializes the reader.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public virtual void Initialize(Context.IInitContext c)
+		public virtual void Initialize(Context.IInitContext context)
 		{
-			this.logSink = c.GetLogSink();
+			this.logSink = context.GetLogSink();
 			this.logMessages = BramebexHHGenerator.AppSettings.GetTraceMessages();
 			this.eventAggregator.Subscribe<WindowEvents.WindowHandleEvent>(this.OnEventPublished);
 		}
@@ -83,36 +83,36 @@ namespace Dispatch
 		/// Method that deserializes and validates the event and delegates the action to the hand reader.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public virtual void OnDataReceived(byte[] c)
+		public virtual void OnDataReceived(byte[] data)
 		{
 			try
 			{
-				BramebexHHGenerator.Catcher.CatcherJsonDataObject e = this.ParseCommand(c);
+				BramebexHHGenerator.Catcher.CatcherJsonDataObject message = this.ParseCommand(data);
 				// Null is also returned while a payload is still being buffered, so partial
 				// messages stop here.
-				if (e == null || string.IsNullOrEmpty(e.uid))
+				if (message == null || string.IsNullOrEmpty(message.uid))
 				{
 					return;
 				}
 
-				uint i = MessageIdParser.ParseTableId(e.uid);
+				uint tableId = MessageIdParser.ParseTableId(message.uid);
 				// Rebinding runs before the lookup so that a new table id on the same window
 				// reuses that window's reader rather than getting a fresh one.
-				this.RebindTable(i, e.handle);
+				this.RebindTable(tableId, message.handle);
 				// EnsureTable and the lookup run under the lock, so no window event removes the entry
 				// in between.
-				Tables.IWindowInfo k;
+				Tables.IWindowInfo reader;
 				lock (this.syncRoot)
 				{
-					this.EnsureTable(i);
-					k = this.tables[i];
+					this.EnsureTable(tableId);
+					reader = this.tables[tableId];
 				}
 
-				this.DispatchCommand(k, e);
+				this.DispatchCommand(reader, message);
 			}
-			catch (System.Exception o)
+			catch (System.Exception exception)
 			{
-				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, Strings.Resources.PepD9sAI71(29162), o);
+				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, Strings.Resources.PepD9sAI71(29162), exception);
 			}
 		}
 
@@ -120,7 +120,7 @@ namespace Dispatch
 		/// Called when a window handle event is published; drops the tables bound to that window.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public virtual void OnEventPublished(WindowEvents.WindowHandleEvent c)
+		public virtual void OnEventPublished(WindowEvents.WindowHandleEvent windowEvent)
 		{
 			if (this.tables != null)
 			{
@@ -128,12 +128,12 @@ namespace Dispatch
 				{
 					// The matches are copied to an array before removal, so the dictionary is not
 					// changed while it is being enumerated.
-					Tables.IWindowInfo[] o = this.tables.Values.Where(x => x.WindowHandle() == c.Handle()).ToArray();
-					foreach (Tables.IWindowInfo t in o)
+					Tables.IWindowInfo[] readers = this.tables.Values.Where(x => x.WindowHandle() == windowEvent.Handle()).ToArray();
+					foreach (Tables.IWindowInfo reader in readers)
 					{
-						if (this.tables.ContainsKey(t.TableId()))
+						if (this.tables.ContainsKey(reader.TableId()))
 						{
-							this.tables.Remove(t.TableId());
+							this.tables.Remove(reader.TableId());
 						}
 					}
 				}
@@ -144,17 +144,17 @@ namespace Dispatch
 		/// Decodes the payload and delegates deserialization.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		protected virtual BramebexHHGenerator.Catcher.CatcherJsonDataObject ParseCommand(byte[] c)
+		protected virtual BramebexHHGenerator.Catcher.CatcherJsonDataObject ParseCommand(byte[] data)
 		{
-			if (c == null)
+			if (data == null)
 			{
 				return null;
 			}
 
-			string e = this.DecodeMessage(c);
+			string message = this.DecodeMessage(data);
 			if (this.logSink != null && this.logMessages)
 			{
-				this.logSink.Write(e);
+				this.logSink.Write(message);
 			}
 
 			try
@@ -162,40 +162,40 @@ namespace Dispatch
 				// Accepted forms are key|payload and key|x|payload, where the middle field is a
 				// JSON object that names the table's handle and url. Any other count of '|',
 				// including one inside the payload, drops the message.
-				string[] i = e.Split(new char[] { '|' });
-				if (i.Length != 3 && i.Length != 2)
+				string[] fields = message.Split(new char[] { '|' });
+				if (fields.Length != 3 && fields.Length != 2)
 				{
 					return null;
 				}
 
-				string k = i[0];
-				string o = i.Length == 3 ? i[2] : i[1];
-				List<string> p;
-				if (!this.pendingPayloads.TryGetValue(k, out p))
+				string key = fields[0];
+				string payload = fields.Length == 3 ? fields[2] : fields[1];
+				List<string> pending;
+				if (!this.pendingPayloads.TryGetValue(key, out pending))
 				{
-					p = new List<string>();
-					this.pendingPayloads.Add(k, p);
+					pending = new List<string>();
+					this.pendingPayloads.Add(key, pending);
 				}
 
 				// if it hasn't ended but is being sent we should queue it
-				if (!o.Trim().EndsWith(Strings.Resources.PepD9sAI71(29220), System.StringComparison.OrdinalIgnoreCase))
+				if (!payload.Trim().EndsWith(Strings.Resources.PepD9sAI71(29220), System.StringComparison.OrdinalIgnoreCase))
 				{
-					p.Add(o);
+					pending.Add(payload);
 					return null;
 				}
 
 				// if this is a partial stack we will attempt to combine multiple payloads until we get the payload that has the hands.
-				if (p.Count > 0 && !o.StartsWith(Strings.Resources.PepD9sAI71(29226), System.StringComparison.OrdinalIgnoreCase))
+				if (pending.Count > 0 && !payload.StartsWith(Strings.Resources.PepD9sAI71(29226), System.StringComparison.OrdinalIgnoreCase))
 				{
-					p.Add(o);
-					o = string.Join(string.Empty, p);
-					p.Clear();
+					pending.Add(payload);
+					payload = string.Join(string.Empty, pending);
+					pending.Clear();
 				}
-				else if (o.StartsWith(Strings.Resources.PepD9sAI71(29226), System.StringComparison.OrdinalIgnoreCase))
+				else if (payload.StartsWith(Strings.Resources.PepD9sAI71(29226), System.StringComparison.OrdinalIgnoreCase))
 				{
 					// clear the buffer if it was broken because it was too big
 					// note that if we clear this here we obviously will lose some hands. This is to prevent holes.
-					p.Clear();
+					pending.Clear();
 				}
 				else
 				{
@@ -207,23 +207,23 @@ namespace Dispatch
 				{
 					// uid is the first field. The buffer is already cleared, so a failed
 					// deserialization loses the joined pieces after logging them.
-					BramebexHHGenerator.Catcher.CatcherJsonDataObject t = new BramebexHHGenerator.Catcher.CatcherJsonDataObject { uid = k, cmd = JsonConvert.DeserializeObject<BramebexHHGenerator.Catcher.CommandJsonDataObject>(o) };
-					if (i.Length == 3)
+					BramebexHHGenerator.Catcher.CatcherJsonDataObject parsed = new BramebexHHGenerator.Catcher.CatcherJsonDataObject { uid = key, cmd = JsonConvert.DeserializeObject<BramebexHHGenerator.Catcher.CommandJsonDataObject>(payload) };
+					if (fields.Length == 3)
 					{
-						JsonConvert.PopulateObject(i[1], t);
+						JsonConvert.PopulateObject(fields[1], parsed);
 					}
 
-					return t;
+					return parsed;
 				}
-				catch (System.Exception x)
+				catch (System.Exception exception)
 				{
-					Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29232), o), x);
+					Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29232), payload), exception);
 					return null;
 				}
 			}
-			catch (System.Exception y)
+			catch (System.Exception exception)
 			{
-				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29290), e), y);
+				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, string.Format(Strings.Resources.PepD9sAI71(29290), message), exception);
 				return null;
 			}
 		}
@@ -232,17 +232,17 @@ namespace Dispatch
 		/// Creates a reader for this table.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		protected virtual void EnsureTable(uint c)
+		protected virtual void EnsureTable(uint tableId)
 		{
 			lock (this.syncRoot)
 			{
-				if (this.tables != null && !this.tables.ContainsKey(c))
+				if (this.tables != null && !this.tables.ContainsKey(tableId))
 				{
 					// The reader is resolved by the ServiceKey name, so a subclass chooses its
 					// reader by overriding ServiceKey.
-					Tables.IWindowInfo k = ServiceLocator.Current.GetInstance<Tables.IWindowInfo>(this.ServiceKey.ToString());
-					k.SetTableId(c);
-					this.tables.Add(c, k);
+					Tables.IWindowInfo reader = ServiceLocator.Current.GetInstance<Tables.IWindowInfo>(this.ServiceKey.ToString());
+					reader.SetTableId(tableId);
+					this.tables.Add(tableId, reader);
 				}
 			}
 		}
@@ -251,28 +251,28 @@ namespace Dispatch
 		/// Moves an existing table reader bound to the same window handle over to the given table id.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		protected virtual void RebindTable(uint c, string e)
+		protected virtual void RebindTable(uint tableId, string handleText)
 		{
 			// An empty handle or this marker value means there is no window to rebind.
-			if (string.IsNullOrEmpty(e) || e.Equals(Strings.Resources.PepD9sAI71(29366)))
+			if (string.IsNullOrEmpty(handleText) || handleText.Equals(Strings.Resources.PepD9sAI71(29366)))
 			{
 				return;
 			}
 
-			int handle = BramebexHHGenerator.Catcher.CatcherHelper.ParseHandle(e);
+			int handle = BramebexHHGenerator.Catcher.CatcherHelper.ParseHandle(handleText);
 			// The query is lazy: Any and Last both run it under the lock.
-			IEnumerable<KeyValuePair<uint, Tables.IWindowInfo>> k = this.tables.Where(x => x.Value.WindowHandle().ToInt32() == handle && x.Key != c);
+			IEnumerable<KeyValuePair<uint, Tables.IWindowInfo>> matches = this.tables.Where(x => x.Value.WindowHandle().ToInt32() == handle && x.Key != tableId);
 			lock (this.syncRoot)
 			{
-				if (k.Any())
+				if (matches.Any())
 				{
 					// If several readers share the handle, the last in enumeration order moves.
-					// Any reader already under c is replaced. The reader takes the new id, which
-					// OnEventPublished removes it by.
-					KeyValuePair<uint, Tables.IWindowInfo> s = k.Last();
-					this.tables.Remove(s.Key);
-					this.tables[c] = s.Value;
-					s.Value.SetTableId(c);
+					// Any reader already under tableId is replaced. The reader takes the new id,
+					// which OnEventPublished removes it by.
+					KeyValuePair<uint, Tables.IWindowInfo> match = matches.Last();
+					this.tables.Remove(match.Key);
+					this.tables[tableId] = match.Value;
+					match.Value.SetTableId(tableId);
 				}
 			}
 		}
@@ -281,27 +281,27 @@ namespace Dispatch
 		/// Decodes the payload.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		protected virtual string DecodeMessage(byte[] c)
+		protected virtual string DecodeMessage(byte[] data)
 		{
 			// ASCII turns bytes above 127 into '?'. The two substrings are then removed.
-			return System.Text.Encoding.ASCII.GetString(c).Replace(Strings.Resources.PepD9sAI71(6648), string.Empty).Replace(Strings.Resources.PepD9sAI71(29390), string.Empty);
+			return System.Text.Encoding.ASCII.GetString(data).Replace(Strings.Resources.PepD9sAI71(6648), string.Empty).Replace(Strings.Resources.PepD9sAI71(29390), string.Empty);
 		}
 
 		/// <summary>
 		/// Passes the command on to the table reader.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		protected virtual void DispatchCommand(Tables.IWindowInfo c, BramebexHHGenerator.Catcher.CatcherJsonDataObject e)
+		protected virtual void DispatchCommand(Tables.IWindowInfo reader, BramebexHHGenerator.Catcher.CatcherJsonDataObject data)
 		{
 			try
 			{
-				c.ProcessData(e);
+				reader.ProcessData(data);
 			}
-			catch (System.Exception i)
+			catch (System.Exception exception)
 			{
 				// Reader failures get their own log message, separate from the parse failures in
 				// OnDataReceived.
-				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, Strings.Resources.PepD9sAI71(29396), i);
+				Logging.Logger.Error(Diagnostics2.LogCategories.Default(), this, Strings.Resources.PepD9sAI71(29396), exception);
 			}
 		}
 

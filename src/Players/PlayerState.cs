@@ -48,20 +48,20 @@ namespace Players
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public PlayerState(System.Collections.Generic.List<byte> c)
+		public PlayerState(System.Collections.Generic.List<byte> bytes)
 		{
-			this.Index = this.ParseIndex(c);
+			this.Index = this.ParseIndex(bytes);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private int ParseIndex(System.Collections.Generic.List<byte> c)
+		private int ParseIndex(System.Collections.Generic.List<byte> bytes)
 		{
 			// Takes the four bytes at offsets 4 to 7. If the list holds fewer than 8 bytes, the
 			// array is shorter than 4 and BitConverter.ToInt32 throws.
-			byte[] e = c.Skip(4).Take(4).ToArray();
+			byte[] indexBytes = bytes.Skip(4).Take(4).ToArray();
 			// The raw value is read in machine byte order and raised by one without an overflow
 			// check. For example, bytes 02 00 00 00 give Index 3.
-			return System.BitConverter.ToInt32(e, 0) + 1;
+			return System.BitConverter.ToInt32(indexBytes, 0) + 1;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -21,26 +21,26 @@ namespace SessionTracking
             sessionsByHandle = new ConcurrentDictionary<IntPtr, int>();
         }
 
-        public int GetSessionId(IntPtr c)
+        public int GetSessionId(IntPtr handle)
         {
             try
             {
                 int session = 0;
-                if (sessionsByHandle.TryGetValue(c, out session))
+                if (sessionsByHandle.TryGetValue(handle, out session))
                 {
                     return session;
                 }
                 // A handle of at least 100000 becomes its own session number. Smaller values get a
                 // random number from 1000000 to 9999998, because the upper bound of Next is
                 // exclusive.
-                session = c.ToInt32();
+                session = handle.ToInt32();
                 if (session < 100000)
                 {
                     session = RandomSource.Shared().Next(1000000, 9999999);
                 }
                 // If another thread stored a number for this handle in the meantime, that one is
                 // kept and returned.
-                session = sessionsByHandle.GetOrAdd(c, session);
+                session = sessionsByHandle.GetOrAdd(handle, session);
                 return session;
             }
             catch (Exception e)
@@ -49,12 +49,12 @@ namespace SessionTracking
             }
 
             // Reached only after an exception has been logged.
-            return c.ToInt32();
+            return handle.ToInt32();
         }
 
-        int IHandleCursor.Advance(IntPtr c)
+        int IHandleCursor.Advance(IntPtr handle)
         {
-            return GetSessionId(c);
+            return GetSessionId(handle);
         }
 
         public void Reset()

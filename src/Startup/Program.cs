@@ -23,27 +23,27 @@ namespace Startup
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private static void OnUnhandledException(object c, UnhandledExceptionEventArgs e)
+		private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
 		{
 			// If ExceptionObject is not an Exception, null is passed on.
 			Program.HandleFatalException(e.ExceptionObject as System.Exception);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private static void OnThreadException(object c, System.Threading.ThreadExceptionEventArgs e)
+		private static void OnThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
 		{
 			Program.HandleFatalException(e.Exception);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private static void HandleFatalException(System.Exception c)
+		private static void HandleFatalException(System.Exception exception)
 		{
 			// Exit sits in finally, so the process ends with code 1000 even if the message box or
 			// logging throws.
 			try
 			{
 				System.Windows.Forms.MessageBox.Show(Strings.Resources.PepD9sAI71(25438), Strings.Resources.PepD9sAI71(5098), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
-				Logging.Logger.Fatal(Diagnostics2.LogCategories.Default(), c);
+				Logging.Logger.Fatal(Diagnostics2.LogCategories.Default(), exception);
 			}
 			finally
 			{

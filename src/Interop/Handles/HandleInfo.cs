@@ -37,9 +37,9 @@ namespace Interop.Handles
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void SetContext(IntPtr c)
+		public void SetContext(IntPtr context)
 		{
-			this.context = c;
+			this.context = context;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -49,9 +49,9 @@ namespace Interop.Handles
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void SetName(string c)
+		public void SetName(string name)
 		{
-			this.name = c;
+			this.name = name;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -61,9 +61,9 @@ namespace Interop.Handles
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void SetPath(string c)
+		public void SetPath(string path)
 		{
-			this.path = c;
+			this.path = path;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -73,9 +73,9 @@ namespace Interop.Handles
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void SetDescription(string c)
+		public void SetDescription(string description)
 		{
-			this.description = c;
+			this.description = description;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -85,9 +85,9 @@ namespace Interop.Handles
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void SetActive(bool c)
+		public void SetActive(bool active)
 		{
-			this.isActive = c;
+			this.isActive = active;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
