@@ -199,18 +199,18 @@ namespace RendatoCardCatcher.Utils
             this.ProcessCommand(catcherData.cmd);
         }
 
-        private void ParseUrl(string c)
+        private void ParseUrl(string url)
         {
             // Strings shorter than 20 characters are ignored. If a parse fails partway, the fields
             // set before the failure keep their new values and the error is logged.
-            if (string.IsNullOrEmpty(c) || c.Length < 20)
+            if (string.IsNullOrEmpty(url) || url.Length < 20)
             {
                 return;
             }
 
             try
             {
-                var uri = new Uri(c);
+                var uri = new Uri(url);
                 var query = HttpUtility.ParseQueryString(uri.Query);
                 var gameTypeValue = query.Get("gnf");
                 var velocityValue = query.Get("chn");
@@ -255,16 +255,16 @@ namespace RendatoCardCatcher.Utils
         /// <summary>
         /// Sets the table window handle if it is not known yet.
         /// </summary>
-        /// <param name="c"></param>
-        private void SetWindowHandle(string c)
+        /// <param name="handleText"></param>
+        private void SetWindowHandle(string handleText)
         {
             // Only the first usable handle is kept. "0x0" means no handle.
-            if (this.TableWindowHandle != IntPtr.Zero || string.IsNullOrEmpty(c) || c.Equals("0x0"))
+            if (this.TableWindowHandle != IntPtr.Zero || string.IsNullOrEmpty(handleText) || handleText.Equals("0x0"))
             {
                 return;
             }
 
-            var handle = CatcherHelper.ParseHandle(c);
+            var handle = CatcherHelper.ParseHandle(handleText);
             this.TableWindowHandle = new IntPtr(handle);
         }
 
@@ -883,19 +883,19 @@ namespace RendatoCardCatcher.Utils
             this.AddCommand(CommandCodeEnum.HandNumberTableName, handNumberTableName, 0);
         }
 
-        private void AddHandPhase(int c)
+        private void AddHandPhase(int phaseCode)
         {
             var handPhase = new HandPhaseV2();
-            handPhase.PhaseCode = c;
-            handPhase.Phase = (HandPhaseEnum)c;
+            handPhase.PhaseCode = phaseCode;
+            handPhase.Phase = (HandPhaseEnum)phaseCode;
 
             this.AddCommand(CommandCodeEnum.HandPhaseV2, handPhase);
         }
 
-        private void AddDealerSeat(int c)
+        private void AddDealerSeat(int seat)
         {
             var dealerSeat = new DealerSeatInfo();
-            dealerSeat.Seat = c;
+            dealerSeat.Seat = seat;
 
             this.AddCommand(CommandCodeEnum.DealerSeat, dealerSeat);
         }
@@ -932,26 +932,26 @@ namespace RendatoCardCatcher.Utils
             }
         }
 
-        private void AddCommunityCard(string c)
+        private void AddCommunityCard(string cardText)
         {
-            var card = int.Parse(c);
+            var card = int.Parse(cardText);
             this.AddCommunityCard(card);
         }
 
-        private void AddCommunityCard(int c)
+        private void AddCommunityCard(int card)
         {
             var communityCard = new CommunityCardInfo();
-            communityCard.Card = CatcherHelper.ToCardString(c);
+            communityCard.Card = CatcherHelper.ToCardString(card);
 
             this.AddCommand(CommandCodeEnum.CommunityCard, communityCard);
         }
 
-        private void AddShownCard(int c, int e)
+        private void AddShownCard(int card, int seat)
         {
             var cardShown = new CardShownInfo();
-            cardShown.Card = CatcherHelper.ToCardString(c);
-            cardShown.Seat = e;
-            cardShown.RegSeatNo = this.regSeatNumbers[e];
+            cardShown.Card = CatcherHelper.ToCardString(card);
+            cardShown.Seat = seat;
+            cardShown.RegSeatNo = this.regSeatNumbers[seat];
 
             this.AddCommand(CommandCodeEnum.CardShown, cardShown);
         }
@@ -1073,18 +1073,18 @@ namespace RendatoCardCatcher.Utils
         /// <summary>
         /// An index of -1 appends the command. Any other index inserts it at that position.
         /// </summary>
-        private void AddCommand(CommandCodeEnum c, object e, int i = -1)
+        private void AddCommand(CommandCodeEnum code, object commandObject, int index = -1)
         {
             var command = new Command
             {
-                CommandCode = (int)c,
-                CommandCodeEnum = c,
+                CommandCode = (int)code,
+                CommandCodeEnum = code,
                 HandNumber = this.HandNumber,
-                CommandObject = e
+                CommandObject = commandObject
             };
-            if (i > -1)
+            if (index > -1)
             {
-                this.handCommands.Insert(i, command);
+                this.handCommands.Insert(index, command);
             }
             else
             {
@@ -1096,14 +1096,14 @@ namespace RendatoCardCatcher.Utils
             // and queued. OnCurrentCardRequest then replays them at the start of the next hand.
             if (this.stackInfoReceived)
             {
-                if (c == CommandCodeEnum.PlayerAdded || c == CommandCodeEnum.PlayerRemoved)
+                if (code == CommandCodeEnum.PlayerAdded || code == CommandCodeEnum.PlayerRemoved)
                 {
-                    if (e is PlayerAddedInfo playerAdded)
+                    if (commandObject is PlayerAddedInfo playerAdded)
                     {
                         playerAdded.IsCarriedOver = true;
                     }
 
-                    if (e is PlayerRemovedInfo playerRemoved)
+                    if (commandObject is PlayerRemovedInfo playerRemoved)
                     {
                         playerRemoved.IsCarriedOver = true;
                     }
@@ -1113,11 +1113,11 @@ namespace RendatoCardCatcher.Utils
             }
         }
 
-        private void UpdateStartingStack(CommandJsonDataObject c, bool e = false)
+        private void UpdateStartingStack(CommandJsonDataObject c, bool overwrite = false)
         {
-            // Only the first message for a seat fixes its starting stack. Passing e as true
+            // Only the first message for a seat fixes its starting stack. Passing overwrite as true
             // overwrites it; replay AddPlayer does this.
-            if (this.startingStacks.ContainsKey(c.seat) && !e)
+            if (this.startingStacks.ContainsKey(c.seat) && !overwrite)
             {
                 return;
             }
@@ -1153,9 +1153,9 @@ namespace RendatoCardCatcher.Utils
             this.AddCommand(CommandCodeEnum.SetStack, setStack);
         }
 
-        private void AddStacks(int[] c)
+        private void AddStacks(int[] stacks)
         {
-            for (int index = 0; index < c.Length; index++)
+            for (int index = 0; index < stacks.Length; index++)
             {
                 var seat = index + 1;
                 // Only seats with a starting stack get a final stack, which skips empty seats.
@@ -1163,7 +1163,7 @@ namespace RendatoCardCatcher.Utils
                 {
                     var setStack = new SetStackInfo();
                     setStack.Seat = seat;
-                    setStack.Stack = this.ToDollars(c[index]);
+                    setStack.Stack = this.ToDollars(stacks[index]);
                     setStack.RegSeatNo = this.regSeatNumbers[seat];
 
                     this.AddCommand(CommandCodeEnum.SetStack, setStack);
@@ -1199,9 +1199,9 @@ namespace RendatoCardCatcher.Utils
             this.AddCommand(CommandCodeEnum.PlayerRemoved, playerRemoved);
         }
 
-        private void AddPlayerFinished(CommandJsonDataObject c, out bool e)
+        private void AddPlayerFinished(CommandJsonDataObject c, out bool heroFinished)
         {
-            e = false;
+            heroFinished = false;
             var regSeatNo = c.regSeatNo != null ? int.Parse(c.regSeatNo.ToString()) : 0;
 
             // Finds the seat holding this RegSeatNo. If none matches, the seat is 0 and only
@@ -1223,7 +1223,7 @@ namespace RendatoCardCatcher.Utils
 
             if (seat == this.HeroSeat)
             {
-                e = true;
+                heroFinished = true;
             }
 
             this.AddCommand(CommandCodeEnum.TourneyPlayerFinished, playerFinished);
@@ -1559,25 +1559,25 @@ namespace RendatoCardCatcher.Utils
         /// <summary>
         /// Converts cents to dollars. For example, 1250 becomes 12.50.
         /// </summary>
-        private decimal ToDollars(int c)
+        private decimal ToDollars(int cents)
         {
-            return (decimal)c / 100;
+            return (decimal)cents / 100;
         }
 
-        private int ToCents(decimal c)
+        private int ToCents(decimal dollars)
         {
             // Truncates toward zero. For example, 12.345 becomes 1234.
-            return (int)(c * 100);
+            return (int)(dollars * 100);
         }
 
-        private void UpdatePlayerNames(HandRunner hand, bool e)
+        private void UpdatePlayerNames(HandRunner hand, bool carriedOver)
         {
             foreach (var command in hand.SeatCommands)
             {
                 if (command.CommandCodeEnum == CommandCodeEnum.PlayerRemoved)
                 {
                     var playerRemoved = (PlayerRemovedInfo)command.CommandObject;
-                    if (playerRemoved.IsCarriedOver != e)
+                    if (playerRemoved.IsCarriedOver != carriedOver)
                     {
                         continue;
                     }
@@ -1591,7 +1591,7 @@ namespace RendatoCardCatcher.Utils
                 if (command.CommandCodeEnum == CommandCodeEnum.PlayerAdded)
                 {
                     var playerAdded = (PlayerAddedInfo)command.CommandObject;
-                    if (playerAdded.IsCarriedOver == e &&
+                    if (playerAdded.IsCarriedOver == carriedOver &&
                         !this.PlayerNames.Keys.Contains(playerAdded.Seat))
                     {
                         var nickname = string.Empty;
@@ -1740,33 +1740,33 @@ namespace RendatoCardCatcher.Utils
             }
         }
 
-        private bool IsHeroStack(SetStackInfo c)
+        private bool IsHeroStack(SetStackInfo stack)
         {
-            return c.Seat == this.HeroSeat;
+            return stack.Seat == this.HeroSeat;
         }
 
-        private bool IsHeroFold(PlayerActionInfo c)
+        private bool IsHeroFold(PlayerActionInfo action)
         {
-            return c.Seat == this.HeroSeat && c.Action == PlayerActionEnum.Fold;
+            return action.Seat == this.HeroSeat && action.Action == PlayerActionEnum.Fold;
         }
 
         /// <summary>
         /// Marks a seat change so the first naming pass of the next hand applies it, then queues it
         /// for that hand.
         /// </summary>
-        private void CarryOverCommand(Command c)
+        private void CarryOverCommand(Command command)
         {
-            if (c.CommandObject is PlayerAddedInfo)
+            if (command.CommandObject is PlayerAddedInfo)
             {
-                ((PlayerAddedInfo)c.CommandObject).IsCarriedOver = true;
+                ((PlayerAddedInfo)command.CommandObject).IsCarriedOver = true;
             }
 
-            if (c.CommandObject is PlayerRemovedInfo)
+            if (command.CommandObject is PlayerRemovedInfo)
             {
-                ((PlayerRemovedInfo)c.CommandObject).IsCarriedOver = true;
+                ((PlayerRemovedInfo)command.CommandObject).IsCarriedOver = true;
             }
 
-            this.carriedOverCommands.Add(c);
+            this.carriedOverCommands.Add(command);
         }
 
         private int FindActionIndex(PlayerActionEnum actionType)
