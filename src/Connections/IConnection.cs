@@ -4,11 +4,8 @@ namespace Connections
 
     internal interface IConnection : IDisposable
     {
-        [System.Runtime.CompilerServices.SpecialName]
         void AddDisconnected(EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
         void RemoveDisconnected(EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
         bool IsConnected();
         void Connect();
         void Disconnect();
